@@ -98,7 +98,7 @@ internal static class EfCoreDbUpdateExceptionClassifier
         }
 
         var number = type.GetProperty("Number")?.GetValue(e);
-        return number is int n && n is 2601 or 2627;
+        return number is 2601 or 2627;
     }
 
     private static int? TryGetInt32Property(object target, string propertyName)
