@@ -11,13 +11,13 @@ namespace Velreza.Repository.EntityFrameworkCore;
 /// </summary>
 public sealed class EfCoreUnitOfWork : IUnitOfWork, IUnitOfWorkCapabilities
 {
-    private Microsoft.EntityFrameworkCore.DbContext _context;
+    private DbContext _context;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="EfCoreUnitOfWork" /> class.
     /// </summary>
     /// <param name="context">The database context. Must not be null.</param>
-    public EfCoreUnitOfWork(Microsoft.EntityFrameworkCore.DbContext context)
+    public EfCoreUnitOfWork(DbContext context)
     {
         _context = context;
     }
@@ -35,12 +35,12 @@ public sealed class EfCoreUnitOfWork : IUnitOfWork, IUnitOfWorkCapabilities
             await _context.SaveChangesAsync(cancellationToken).ConfigureAwait(false);
             return Velreza.Result.Result.Success();
         }
-        catch (Microsoft.EntityFrameworkCore.DbUpdateConcurrencyException)
+        catch (DbUpdateConcurrencyException)
         {
             return Velreza.Result.Result.Error(
                 new SimpleError("Concurrency conflict when saving changes.", "CONCURRENCY", ErrorSeverity.Error));
         }
-        catch (Microsoft.EntityFrameworkCore.DbUpdateException ex)
+        catch (DbUpdateException ex)
         {
             if (EfCoreDbUpdateExceptionClassifier.IsUniqueConstraintViolation(ex))
             {
